@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Messaging;
 using hamyar.Helpers;
 using hamyar.Models;
-using hamyar.Pages;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;
@@ -18,7 +17,7 @@ namespace hamyar;
 [Android.Runtime.Preserve(AllMembers = true)]
 public partial class App : Microsoft.Maui.Controls.Application
 {
-    private const string api_url = "https://api.altarix.com/v1/";
+    private static string api_url => Preferences.Get("hs-api-url", "https://api.altarix.com/v1/");
 
     HttpClient client = new();
 

@@ -114,7 +114,7 @@ public partial class ErrorPage : ContentPage
         HttpResponseMessage response;
         try
         {
-            response = await client.GetAsync("https://app.example");
+            response = await client.GetAsync(Preferences.Get("hs-site-url", "https://hamyar.altarix.com/"));
         }
         catch (Exception)
         {

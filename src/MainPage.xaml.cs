@@ -28,7 +28,7 @@ namespace hamyar
         string last_request_c_url = null;
         bool is_capture_running = false;
         const string app_domain_url = "https://hamyar.altarix.com/";
-        const string api_url = "https://api.altarix.com/v1/";
+        static string api_url => Preferences.Get("hs-api-url", "https://api.altarix.com/v1/");
 
         HamyarInfo hamyar_info = null;
         bool errorResolved = false;
@@ -106,7 +106,7 @@ namespace hamyar
         {
             try
             {
-                var isValid = await Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging.Current.CheckIfValidAsync();
+                await Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging.Current.CheckIfValidAsync();
             }
             catch (Exception)
             {
@@ -572,56 +572,52 @@ namespace hamyar
         {
             if (uri.Contains("ExportWallet&period="))
             {
-                if (uri.Contains("ExportWallet&period="))
+                string token = "";
+                if (Helpers.Utilities.IsSupportedDevice())
                 {
-                    string token = "";
-                    if (Helpers.Utilities.IsSupportedDevice())
-                    {
-                        token = await SecureStorage.GetAsync("hs-oauth-token");
-                    }
-                    else
-                    {
-                        token = Preferences.Get("hs-oauth-token", null);
-
-                    }
-                    var web_uri = new Uri("https://api.altarix.com/v1/hamyar/ExportWalletTransactions?period=" + uri.Substring(uri.Length - 1));
-                    try
-                    {
-                        using var request = new HttpRequestMessage(HttpMethod.Get, web_uri);
-                        request.Headers.TryAddWithoutValidation("Authorization", "Bearer " + token);
-                        using var response = await client.SendAsync(request);
-                        response.EnsureSuccessStatusCode();
-
-                        var disposition = response.Content.Headers.ContentDisposition;
-                        var fileName = Path.GetFileName((disposition?.FileNameStar ?? disposition?.FileName ?? "").Trim('"'));
-                        if (string.IsNullOrWhiteSpace(fileName))
-                        {
-                            fileName = "report.xls";
-                        }
-
-                        var file = Path.Combine(FileSystem.CacheDirectory, fileName);
-                        using (var fs = File.Create(file))
-                        {
-                            await response.Content.CopyToAsync(fs);
-                            await fs.FlushAsync();
-                        }
-
-                        await Launcher.OpenAsync(new OpenFileRequest
-                        {
-                            File = new ReadOnlyFile(file)
-                        });
-                    }
-                    catch (Exception ex)
-                    {
-                        Helpers.EventHelper.LogEvent("OpenFile", "error", ex.Message);
-                        await DisplayAlert("خطا", "امکان نمایش فایل اکسل در دستگاه شما وجود ندارد", "بستن");
-                    }
+                    token = await SecureStorage.GetAsync("hs-oauth-token");
                 }
                 else
                 {
-                    await Launcher.OpenAsync(uri);
-                }
+                    token = Preferences.Get("hs-oauth-token", null);
 
+                }
+                var web_uri = new Uri(api_url + "hamyar/ExportWalletTransactions?period=" + uri.Substring(uri.Length - 1));
+                try
+                {
+                    using var request = new HttpRequestMessage(HttpMethod.Get, web_uri);
+                    request.Headers.TryAddWithoutValidation("Authorization", "Bearer " + token);
+                    using var response = await client.SendAsync(request);
+                    response.EnsureSuccessStatusCode();
+
+                    var disposition = response.Content.Headers.ContentDisposition;
+                    var fileName = Path.GetFileName((disposition?.FileNameStar ?? disposition?.FileName ?? "").Trim('"'));
+                    if (string.IsNullOrWhiteSpace(fileName))
+                    {
+                        fileName = "report.xls";
+                    }
+
+                    var file = Path.Combine(FileSystem.CacheDirectory, fileName);
+                    using (var fs = File.Create(file))
+                    {
+                        await response.Content.CopyToAsync(fs);
+                        await fs.FlushAsync();
+                    }
+
+                    await Launcher.OpenAsync(new OpenFileRequest
+                    {
+                        File = new ReadOnlyFile(file)
+                    });
+                }
+                catch (Exception ex)
+                {
+                    Helpers.EventHelper.LogEvent("OpenFile", "error", ex.Message);
+                    await DisplayAlert("خطا", "امکان نمایش فایل اکسل در دستگاه شما وجود ندارد", "بستن");
+                }
+            }
+            else
+            {
+                await Launcher.OpenAsync(uri);
             }
         }
 
