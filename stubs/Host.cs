@@ -202,8 +202,21 @@ public sealed class Host
     /// <summary>The app's main thread: runs what is posted to it, and tells when the app's work is done</summary>
     class UiThread : SynchronizationContext
     {
+        /// <summary>Flows with the app's work, so that the threads running it can be counted</summary>
+        static readonly AsyncLocal<UiThread?> appWork = new(change =>
+        {
+            if (!change.ThreadContextChanged)
+                return;
+            if (change.CurrentValue != null)
+                Interlocked.Increment(ref change.CurrentValue.running);
+            if (change.PreviousValue != null)
+                Interlocked.Decrement(ref change.PreviousValue.running);
+        });
+
+        static readonly Waits waits = new();
+
         readonly System.Collections.Concurrent.BlockingCollection<Action> queue = [];
-        int operations;
+        int operations, running, waiting;
 
         public override void Post(SendOrPostCallback callback, object? state) => queue.Add(() => callback(state));
 
@@ -218,15 +231,11 @@ public sealed class Host
         {
             var previous = Current;
             SetSynchronizationContext(this);
+            appWork.Value = this;
             try
             {
-                var timers = Timer.ActiveCount;
                 action();
-                // quiet: nothing queued or running, and no timer added that may still fire (a timer left
-                // unchanged for 4 s, as HttpClient's connection pool keeps one, no longer counts)
                 var quiet = 0;
-                var completed = ThreadPool.CompletedWorkItemCount;
-                var (activeTimers, timersChanged) = (timers, DateTime.UtcNow);
                 var deadline = DateTime.UtcNow.AddSeconds(10);
                 while (quiet < 4 && DateTime.UtcNow < deadline)
                 {
@@ -236,17 +245,43 @@ public sealed class Host
                         quiet = 0;
                         continue;
                     }
-                    if (Timer.ActiveCount != activeTimers)
-                        (activeTimers, timersChanged) = (Timer.ActiveCount, DateTime.UtcNow);
-                    var busy = operations > 0 || ThreadPool.PendingWorkItemCount > 0 || ThreadPool.CompletedWorkItemCount != completed
-                        || (activeTimers > timers && DateTime.UtcNow - timersChanged < TimeSpan.FromSeconds(4));
-                    completed = ThreadPool.CompletedWorkItemCount;
+                    var busy = operations > 0 || running > 0 || waiting > 0 || ThreadPool.PendingWorkItemCount > 0;
                     quiet = busy ? 0 : quiet + 1;
                 }
             }
             finally
             {
+                appWork.Value = null;
                 SetSynchronizationContext(previous);
+            }
+        }
+
+        /// <summary>Counts the app's delays and HTTP requests under way, as the runtime's own events tell of them</summary>
+        class Waits : System.Diagnostics.Tracing.EventListener
+        {
+            static readonly System.Collections.Concurrent.ConcurrentDictionary<int, UiThread> delays = new();
+
+            protected override void OnEventSourceCreated(System.Diagnostics.Tracing.EventSource source)
+            {
+                if (source.Name == "System.Threading.Tasks.TplEventSource") // AsyncCausalityOperation: Task.Delay
+                    EnableEvents(source, System.Diagnostics.Tracing.EventLevel.Informational, (System.Diagnostics.Tracing.EventKeywords)8);
+                else if (source.Name == "System.Net.Http")
+                    EnableEvents(source, System.Diagnostics.Tracing.EventLevel.Informational);
+            }
+
+            protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
+            {
+                if (e.EventName == "TraceOperationBegin" && e.Payload![1] as string == "Task.Delay" && appWork.Value is UiThread ui)
+                {
+                    delays[(int)e.Payload[0]!] = ui;
+                    Interlocked.Increment(ref ui.waiting);
+                }
+                else if (e.EventName == "TraceOperationEnd" && delays.TryRemove((int)e.Payload![0]!, out var delayed))
+                    Interlocked.Decrement(ref delayed.waiting);
+                else if (e.EventName == "RequestStart" && appWork.Value is UiThread requesting)
+                    Interlocked.Increment(ref requesting.waiting);
+                else if (e.EventName == "RequestStop" && appWork.Value is UiThread answered)
+                    Interlocked.Decrement(ref answered.waiting);
             }
         }
     }
