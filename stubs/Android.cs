@@ -36,7 +36,7 @@ namespace Android.App
 
 namespace Android.Views
 {
-    public enum SoftInput { AdjustPan = 32, AdjustResize = 16 }
+    public enum SoftInput { AdjustUnspecified = 0, AdjustResize = 16, AdjustPan = 32 }
 
     public class Window
     {

@@ -15,7 +15,7 @@ public sealed class Host
 {
     readonly UiThread ui = new();
     readonly Android.App.Activity activity = new();
-    readonly NavigationPage navigation;
+    NavigationPage? navigation;
     AndroidWebView? webView;
     Page? shownPage;
     string? shownSource;
@@ -41,19 +41,18 @@ public sealed class Host
         Connectivity.NetworkAccess = online ? NetworkAccess.Internet : NetworkAccess.None;
         Platform.CurrentActivity = activity;
         Recorded.Take();
-        App? app = null;
+        App app = null!;
         Started = Run(() =>
         {
             app = (App)MauiProgram.CreateMauiApp().Services.GetRequiredService<IApplication>();
             var window = new ActivityWindow(activity);
             foreach (var map in WindowHandler.Mapper.Values)
                 map(window, window);
+            navigation = (NavigationPage)app.MainPage!;
         });
-        navigation = (NavigationPage)app!.MainPage!;
-        Started.InsertRange(0, Run(() => { }));
         Started.Insert(1, $"android: window SoftInputMode={activity.Window.SoftInputMode} WindowSoftInputModeAdjust={app.WindowSoftInputModeAdjust}");
         if (webView != null)
-            Started.Insert(2, "android: web view " + Describe(webView.PlatformView.Settings) + " " + Describe(Android.Webkit.CookieManager.Instance!));
+            Started.Insert(2, $"android: web view {Describe(webView.PlatformView.Settings)} {Describe(Android.Webkit.CookieManager.Instance!)}");
     }
 
     /// <summary>Carries out one command; returns what the app did</summary>
@@ -69,7 +68,7 @@ public sealed class Host
                 case "reload": webView!.Load(argument ?? webView.Current!, WebNavigationEvent.Refresh); break;
                 case "cookie": webView!.Cookie = argument ?? ""; break;
                 case "back":
-                    if (!navigation.CurrentPage.SendBackButtonPressed())
+                    if (!navigation!.CurrentPage.SendBackButtonPressed())
                         Recorded.Add("back", "the app closes");
                     break;
                 case "link": Utilities.Notify(Events.DeepLink, new Uri(argument!)); break;
@@ -80,12 +79,14 @@ public sealed class Host
                     break;
                 case "online": Connectivity.NetworkAccess = NetworkAccess.Internet; break;
                 case "offline": Connectivity.NetworkAccess = NetworkAccess.None; break;
-                case "retry": Find<Button>(navigation.CurrentPage)?.SendClicked(); break;
-                case "send" when argument?.Split(' ', 2) is [var name, ..] && name == Events.DeepLink:
-                    Utilities.Notify(name, new Uri(argument[name.Length..].Trim()));
-                    break;
-                case "send" when argument?.Split(' ', 2) is [var name, ..]:
-                    Utilities.Notify(name, argument[name.Length..].Trim());
+                case "retry": Find<Button>((navigation!.CurrentPage as ContentPage)?.Content)?.SendClicked(); break;
+                case "send":
+                    var message = argument!.Split(' ', 2);
+                    var text = message.ElementAtOrDefault(1) ?? "";
+                    if (message[0] == Events.DeepLink)
+                        Utilities.Notify(message[0], new Uri(text));
+                    else
+                        Utilities.Notify(message[0], text);
                     break;
                 default: Recorded.Add("unknown command", command); break;
             }
@@ -129,10 +130,8 @@ public sealed class Host
         _ => null,
     };
 
-    static T? Find<T>(Page page) where T : View => Find<T>((page as ContentPage)?.Content);
-
     static string Describe(object settings) =>
-        string.Join(" ", settings.GetType().GetProperties().Select(p => $"{p.Name}={p.GetValue(settings)}"));
+        string.Join(" ", settings.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public).Select(p => $"{p.Name}={p.GetValue(settings)}"));
 
     void Print(List<string> lines) => lines.ForEach(Console.WriteLine);
 
@@ -163,7 +162,7 @@ public sealed class Host
 
         public void UpdateValue(string property)
         {
-            if (property == nameof(WebView.Source) && View.Source is UrlWebViewSource source && View.IsLoaded)
+            if (property == nameof(WebView.Source) && View.Source is UrlWebViewSource source)
                 Load(source.Url!, WebNavigationEvent.NewPage);
         }
 
