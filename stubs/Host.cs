@@ -186,15 +186,18 @@ public sealed class Host
         {
             var navigating = new WebNavigatingEventArgs(navigationEvent, new UrlWebViewSource { Url = url }, url);
             View.SendNavigating(navigating);
-            if (navigating.Cancel && navigationEvent != WebNavigationEvent.Refresh)
+            if (navigating.Cancel)
+            {
+                // a link is stopped before it loads; a reload has started, and reports that it was cancelled
+                if (navigationEvent == WebNavigationEvent.Refresh)
+                    View.SendNavigated(new WebNavigatedEventArgs(navigationEvent, navigating.Source, url, WebNavigationResult.Cancel));
                 return;
-            if (!navigating.Cancel && (navigationEvent == WebNavigationEvent.Refresh ? history.Count > 0 : Current == url))
+            }
+            if (history.Count > 0 && (navigationEvent == WebNavigationEvent.Refresh || Current == url))
                 history.RemoveAt(history.Count - 1);
-            if (!navigating.Cancel)
-                history.Add(url);
+            history.Add(url);
             View.CanGoBack = history.Count > 1;
-            View.SendNavigated(new WebNavigatedEventArgs(navigationEvent, navigating.Source, url,
-                navigating.Cancel ? WebNavigationResult.Cancel : WebNavigationResult.Success));
+            View.SendNavigated(new WebNavigatedEventArgs(navigationEvent, navigating.Source, url, WebNavigationResult.Success));
         }
     }
 
