@@ -11,6 +11,7 @@ namespace Stubs;
 public static class ApiServer
 {
     static readonly Lazy<string> address = new(Start);
+    static readonly string data = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "hamyars.json"));
 
     /// <summary>The server's address, as http://127.0.0.1:PORT/; started on first use</summary>
     public static string Address => address.Value;
@@ -39,7 +40,7 @@ public static class ApiServer
     {
         var request = context.Request;
         var response = context.Response;
-        var hamyars = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "hamyars.json")))!.AsArray();
+        var hamyars = JsonNode.Parse(data)!.AsArray();
         var token = request.Headers["Authorization"]?.Replace("Bearer ", "");
         var hamyar = hamyars.FirstOrDefault(h => token != "" && (string?)h!["token"] == token);
         string? body = null;
@@ -60,8 +61,9 @@ public static class ApiServer
             case "/v1/hamyar/ExportWalletTransactions" when hamyar != null:
                 var months = int.Parse(request.QueryString["period"]!);
                 var rows = hamyar["transactions"]!.AsArray()
-                    .Where(t => DateTime.Today.AddDays(-(int)t!["daysAgo"]!) >= DateTime.Today.AddMonths(-months))
-                    .Select(t => $"{DateTime.Today.AddDays(-(int)t!["daysAgo"]!):yyyy-MM-dd}\t{t!["amount"]}\t{t["description"]}");
+                    .Select(t => (date: DateTime.Today.AddDays(-(int)t!["daysAgo"]!), t))
+                    .Where(row => row.date >= DateTime.Today.AddMonths(-months))
+                    .Select(row => $"{row.date:yyyy-MM-dd}\t{row.t!["amount"]}\t{row.t["description"]}");
                 body = string.Join("\n", rows.Prepend("date\tamount\tdescription")) + "\n";
                 note = $"wallet-{hamyar["hmayarCode"]}-{months}.xls";
                 response.ContentType = "application/vnd.ms-excel";

@@ -104,8 +104,8 @@ public sealed class Host
             lines.Add($"page: {shownPage.GetType().Name}");
             ui.Run(() => Attach(shownPage));
         }
-        if (webView != null && (webView.View.Source as UrlWebViewSource)?.Url != shownSource)
-            lines.Add($"source: {shownSource = (webView.View.Source as UrlWebViewSource)?.Url}");
+        if (webView != null && webView.SourceUrl != shownSource)
+            lines.Add($"source: {shownSource = webView.SourceUrl}");
         lines.AddRange(Recorded.Take());
         return lines;
     }
@@ -120,7 +120,7 @@ public sealed class Host
         page.Handler = new PlatformHandler();
         page.SendLoaded();
         content?.SendLoaded();
-        webView?.Load((webView.View.Source as UrlWebViewSource)!.Url!, WebNavigationEvent.NewPage);
+        webView?.UpdateValue(nameof(WebView.Source));
     }
 
     static T? Find<T>(View? view) where T : View => view switch
@@ -156,14 +156,15 @@ public sealed class Host
         public Android.Webkit.WebView PlatformView { get; } = new();
         object? IViewHandler.PlatformView => PlatformView;
         public string? Current => history.LastOrDefault();
+        public string? SourceUrl => (View.Source as UrlWebViewSource)?.Url;
 
         /// <summary>What the site's document.cookie holds</summary>
         public string Cookie { get; set; } = "";
 
         public void UpdateValue(string property)
         {
-            if (property == nameof(WebView.Source) && View.Source is UrlWebViewSource source)
-                Load(source.Url!, WebNavigationEvent.NewPage);
+            if (property == nameof(WebView.Source) && SourceUrl != null)
+                Load(SourceUrl, WebNavigationEvent.NewPage);
         }
 
         public void Invoke(string command, object? args = null)
