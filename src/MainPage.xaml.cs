@@ -284,7 +284,7 @@ namespace hamyar
                             Text = share_msg
                         });
 
-                    Helpers.EventHelper.LogEvent("share_signal", "hamyar", hamyar_info?.HmayarCode);
+                    Helpers.EventHelper.LogEvent("share_signal", "hamyar", hamyar_info?.HamyarCode);
                     hamyar_info = null;
                 }
 

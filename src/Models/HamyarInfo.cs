@@ -8,7 +8,7 @@ namespace hamyar.Models;
 public class HamyarInfo
 {
     [JsonPropertyName("hmayarCode")]
-    public string? HmayarCode { get; set; }
+    public string? HamyarCode { get; set; }
 
     [JsonPropertyName("fullName")]
     public string? FullName { get; set; }
