@@ -50,9 +50,7 @@ namespace hamyar
                 RegisterEvents();
                 WindowHandler.Mapper.AppendToMapping("IWindow", async (handler, view) =>
                 {
-                    var currentWindow = handler.PlatformView;
-
-                    currentWindow.Window.SetSoftInputMode(SoftInput.AdjustResize);
+                    handler.PlatformView.Window.SetSoftInputMode(SoftInput.AdjustResize);
                 });
             }
             catch (Exception ex)
@@ -405,7 +403,7 @@ namespace hamyar
                 return;
 
             // Save All navigation event
-            var saveEvent = Task.Factory.StartNew(() =>
+            _ = Task.Factory.StartNew(() =>
             {
                 TrackEvent(e.Url);
             });
