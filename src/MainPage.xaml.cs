@@ -125,25 +125,25 @@ namespace hamyar
             // Setup webview 
             try
             {
-                var handler = hsWebView?.Handler?.PlatformView as Android.Webkit.WebView;
-                if (handler != null)
+                var webView = hsWebView?.Handler?.PlatformView as Android.Webkit.WebView;
+                if (webView != null)
                 {
-                    handler.Settings.SetSupportMultipleWindows(false);
-                    handler.Settings.JavaScriptCanOpenWindowsAutomatically = true;
-                    handler.Settings.MediaPlaybackRequiresUserGesture = false;
-                    handler.Settings.AllowFileAccessFromFileURLs = false;
-                    handler.Settings.AllowFileAccess = true;
-                    handler.Settings.SetGeolocationEnabled(true);
-                    handler.Settings.SetGeolocationDatabasePath(handler.Context?.FilesDir?.Path);
-                    handler.Settings.JavaScriptEnabled = true;
-                    handler.Settings.DomStorageEnabled = true;
-                    handler.Settings.SetSupportZoom(false);
-                    handler.Settings.CacheMode = Android.Webkit.CacheModes.NoCache;
-                    handler.ClearCache(true);
-                    handler.ClearHistory();
+                    webView.Settings.SetSupportMultipleWindows(false);
+                    webView.Settings.JavaScriptCanOpenWindowsAutomatically = true;
+                    webView.Settings.MediaPlaybackRequiresUserGesture = false;
+                    webView.Settings.AllowFileAccessFromFileURLs = false;
+                    webView.Settings.AllowFileAccess = true;
+                    webView.Settings.SetGeolocationEnabled(true);
+                    webView.Settings.SetGeolocationDatabasePath(webView.Context?.FilesDir?.Path);
+                    webView.Settings.JavaScriptEnabled = true;
+                    webView.Settings.DomStorageEnabled = true;
+                    webView.Settings.SetSupportZoom(false);
+                    webView.Settings.CacheMode = Android.Webkit.CacheModes.NoCache;
+                    webView.ClearCache(true);
+                    webView.ClearHistory();
                 }
                 Android.Webkit.CookieManager.Instance?.SetAcceptCookie(true);
-                Android.Webkit.CookieManager.Instance?.SetAcceptThirdPartyCookies(handler, true);
+                Android.Webkit.CookieManager.Instance?.SetAcceptThirdPartyCookies(webView, true);
             }
             catch (Exception)
             {
